@@ -1,0 +1,18 @@
+namespace ComercialAPP.Utils
+{
+    public static class ConnectionHelper
+    {
+        public static string GetConnectionString()
+        {
+            string ipservidor = Preferences.Get("ip_servidor", "127.0.0.1");
+            string banco = Preferences.Get("banco_dados", "master");
+
+            return $"Server={ipservidor};Database={banco};User Id=sa;Password=YOUR_DB_PASSWORD;Encrypt=False;TrustServerCertificate=True;";
+        }
+
+        public static string GetConnectionStringComercial()
+        {
+            return "Server = 203.0.113.10, 14330; Database = BancoVendas; User id = app_sql; Password = YOUR_DB_PASSWORD; MultipleActiveResultSets = true; TrustServerCertificate = True";
+        }
+    }
+}
