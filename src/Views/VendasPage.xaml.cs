@@ -48,12 +48,12 @@ public partial class VendasPage : ContentPage
     /// </summary>
     private void OnDataInicioSelecionada(object sender, DateChangedEventArgs e)
     {
-        DataInicioEntry.Text = e.NewDate.ToString("dd/MM/yyyy");
+        DataInicioEntry.Text = e.NewDate?.ToString("dd/MM/yyyy");
     }
 
     private void OnDataFimSelecionada(object sender, DateChangedEventArgs e)
     {
-        DataFimEntry.Text = e.NewDate.ToString("dd/MM/yyyy");
+        DataFimEntry.Text = e.NewDate?.ToString("dd/MM/yyyy");
     }
 
     // ========================================================
@@ -160,8 +160,8 @@ public partial class VendasPage : ContentPage
             // how BuscarVendas treats dataFim.
             List<VendaCModel>? vendas = await _vendaService.BuscarVendas(
                 cnpj,
-                DataInicioPicker.Date,
-                DataFimPicker.Date);
+                DataInicioPicker.Date.Value,
+                DataFimPicker.Date.Value);
 
             // The list is cleared only after a successful call, so a thrown error keeps the
             // previous results and total on screen.

@@ -3,7 +3,7 @@ namespace ComercialAPP.Models
     /// <summary>
     /// A product picked for a new sale.
     /// </summary>
-    public class ProdutoSelecionado
+    public class ProdutoSelecionadoModel
     {
         public int Codigo { get; set; }
         public string Descricao { get; set; } = "";
