@@ -12,7 +12,9 @@ namespace ComercialAPP.Utils
 
         public static string GetConnectionStringComercial()
         {
-            return "Server = 203.0.113.10, 14330; Database = BancoVendas; User id = app_sql; Password = YOUR_DB_PASSWORD; MultipleActiveResultSets = true; TrustServerCertificate = True";
+            string servidor = Preferences.Get("servidor_comercial", "203.0.113.10, 14330");
+
+            return $"Server = {servidor}; Database = BancoVendas; User id = app_sql; Password = YOUR_DB_PASSWORD; MultipleActiveResultSets = true; TrustServerCertificate = True";
         }
     }
 }

@@ -146,9 +146,9 @@ public class Terminal : IUsuario
                 texto.AppendLine($"{recuo}[{Numerar(button)}] ({button.Text?.Replace('\n', ' ')})");
                 return;
             case Picker picker:
-                var itens = picker.ItemsSource?.Cast<object>().Select((item, i) => $"{i + 1}. {Exibir(picker, item)}");
-                var escolhido = picker.SelectedItem is { } item ? Exibir(picker, item) : "";
-                texto.AppendLine($"{recuo}[{Numerar(picker)}] ▾ {picker.Title}: {escolhido}  ({string.Join(" | ", itens ?? [])})");
+                var itens = picker.Items.Select((item, i) => $"{i + 1}. {item}");
+                var escolhido = picker.SelectedIndex >= 0 ? picker.Items[picker.SelectedIndex] : "";
+                texto.AppendLine($"{recuo}[{Numerar(picker)}] ▾ {picker.Title}: {escolhido}  ({string.Join(" | ", itens)})");
                 return;
             case CameraBarcodeReaderView:
                 texto.AppendLine(recuo + "[câmera ligada: camera <código>]");
@@ -173,15 +173,6 @@ public class Terminal : IUsuario
     {
         _numerados.Add(elemento);
         return _numerados.Count;
-    }
-
-    static string? Exibir(Picker picker, object item)
-    {
-        if (picker.ItemDisplayBinding is null)
-            return item.ToString();
-        var rotulo = new Label { BindingContext = item };
-        rotulo.SetBinding(Label.TextProperty, picker.ItemDisplayBinding);
-        return rotulo.Text;
     }
 
     static IEnumerable<Element> Descendentes(Element elemento) =>
