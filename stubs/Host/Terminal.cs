@@ -23,6 +23,7 @@ public class Terminal : IUsuario
         """;
 
     readonly TextWriter _saida;
+    readonly StringWriter _registro = new();
     readonly List<Element> _numerados = new();
 
     public Terminal(TextWriter saida, string? arquivoPreferencias)
@@ -47,7 +48,7 @@ public class Terminal : IUsuario
             Entrada.CompleteAdding();
         }) { IsBackground = true }.Start();
 
-        _saida.WriteLine(Ajuda);
+        Escrever(Ajuda);
         Mostrar();
         while (!Entrada.IsCompleted)
         {
@@ -62,10 +63,14 @@ public class Terminal : IUsuario
         }
     }
 
-    /// <summary>Runs one command, lets the app finish what it starts, and prints the screen.</summary>
+    /// <summary>
+    /// Runs one command, lets the app finish what it starts, and prints the screen; returns what was
+    /// shown meanwhile, dialogs included.
+    /// </summary>
     public string Executar(string comando)
     {
-        _saida.WriteLine("> " + comando);
+        _registro.GetStringBuilder().Clear();
+        Escrever("> " + comando);
         var partes = comando.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
         try
         {
@@ -101,30 +106,36 @@ public class Terminal : IUsuario
                 case "mostrar":
                     break;
                 default:
-                    _saida.WriteLine(Ajuda);
+                    Escrever(Ajuda);
                     return "";
             }
         }
         catch (Exception ex) when (ex is IndexOutOfRangeException or ArgumentOutOfRangeException
                                        or InvalidCastException or InvalidOperationException or FormatException)
         {
-            _saida.WriteLine("Comando não entendido: " + comando);
+            Escrever("Comando não entendido: " + comando);
         }
         Telefone.Processar();
-        return Mostrar();
+        Mostrar();
+        return _registro.ToString();
+    }
+
+    void Escrever(string linha)
+    {
+        _saida.WriteLine(linha);
+        _registro.WriteLine(linha);
     }
 
     Element Numerado(string numero) => _numerados[int.Parse(numero) - 1];
 
-    public string Mostrar()
+    public void Mostrar()
     {
         var texto = new StringBuilder();
         var pagina = Telefone.PaginaAtual;
         _numerados.Clear();
         texto.AppendLine($"===== {pagina.Title} =====");
         Descrever(pagina, texto, "");
-        _saida.Write(texto);
-        return texto.ToString();
+        Escrever(texto.ToString().TrimEnd());
     }
 
     void Descrever(Element elemento, StringBuilder texto, string recuo)
@@ -180,36 +191,35 @@ public class Terminal : IUsuario
 
     string? Ler()
     {
-        _saida.Write("? ");
         var linha = Entrada.TryTake(out var l, TimeSpan.FromSeconds(30)) ? l : null;
-        _saida.WriteLine(linha);
+        Escrever("? " + linha);
         return linha;
     }
 
     public bool Alerta(string titulo, string mensagem, string? aceitar, string cancelar)
     {
-        _saida.WriteLine($"*** {titulo}: {mensagem}");
+        Escrever($"*** {titulo}: {mensagem}");
         if (aceitar == null)
         {
-            _saida.WriteLine($"    [{cancelar}]");
+            Escrever($"    [{cancelar}]");
             return false;
         }
-        _saida.WriteLine($"    1. {aceitar}   0. {cancelar}");
+        Escrever($"    1. {aceitar}   0. {cancelar}");
         return Ler()?.Trim() == "1";
     }
 
     public string? Escolha(string titulo, string? cancelar, string? destruir, string[] botoes)
     {
-        _saida.WriteLine($"*** {titulo}");
+        Escrever($"*** {titulo}");
         for (int i = 0; i < botoes.Length; i++)
-            _saida.WriteLine($"    {i + 1}. {botoes[i]}");
-        _saida.WriteLine($"    0. {cancelar}");
+            Escrever($"    {i + 1}. {botoes[i]}");
+        Escrever($"    0. {cancelar}");
         return int.TryParse(Ler(), out var n) && n > 0 && n <= botoes.Length ? botoes[n - 1] : cancelar;
     }
 
     public string? Pergunta(string titulo, string mensagem, string? inicial)
     {
-        _saida.WriteLine($"*** {titulo}: {mensagem}  (Enter mantém \"{inicial}\"; \"-\" cancela)");
+        Escrever($"*** {titulo}: {mensagem}  (Enter mantém \"{inicial}\"; \"-\" cancela)");
         var resposta = Ler();
         return resposta == "-" || resposta == null ? null : resposta == "" ? inicial : resposta;
     }
