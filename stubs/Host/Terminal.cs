@@ -140,6 +140,11 @@ public class Terminal : IUsuario
 
     void Descrever(Element elemento, StringBuilder texto, string recuo)
     {
+        if (elemento is DatePicker calendario)
+        {
+            calendario.FocusChangeRequested -= AbrirCalendario;
+            calendario.FocusChangeRequested += AbrirCalendario;
+        }
         if (elemento is VisualElement { IsVisible: false } or VisualElement { Opacity: 0 })
             return;
 
@@ -178,6 +183,16 @@ public class Terminal : IUsuario
 
         foreach (var filho in ((IVisualTreeElement)elemento).GetVisualChildren().OfType<Element>())
             Descrever(filho, texto, recuo);
+    }
+
+    /// <summary>The phone's calendar, opened by focusing a date picker: it asks for the date.</summary>
+    void AbrirCalendario(object? sender, VisualElement.FocusRequestArgs e)
+    {
+        var calendario = (DatePicker)sender!;
+        var data = Pergunta("Calendário", "data (dd/MM/aaaa)", calendario.Date?.ToString("dd/MM/yyyy"));
+        if (DateTime.TryParseExact(data, "dd/MM/yyyy", null, System.Globalization.DateTimeStyles.None, out var escolhida))
+            calendario.Date = escolhida;
+        e.Result = true;
     }
 
     int Numerar(Element elemento)
