@@ -53,7 +53,7 @@ public class InicioTests(Ambiente ambiente)
         ambiente.Limpar();
         var interno = ambiente.EntrarInterno();
         var menu = interno.Fazer("mostrar");
-        Assert.Contains("[1] (Consulta de Produto)\n[2] (Inventários)", menu);
+        Assert.Contains("[1] (Consulta de Produto)\n[2] (Inventários)\n[3] (Pré-Entrada de Mercadoria)", menu);
         Assert.DoesNotContain("(Vendas)", menu);
         Assert.Contains("===== Consulta de Produto =====", interno.Fazer("tocar Consulta de Produto"));
 

@@ -22,6 +22,11 @@ public partial class MenuPage : ContentPage
         await Navigation.PushAsync(new InventarioPage());
     }
 
+    private async void OnPreEntradaClicked(object sender, EventArgs e)
+    {
+        await Navigation.PushAsync(new PreEntradaPage());
+    }
+
     private async void OnVendasClicked(object sender, EventArgs e)
     {
         await Navigation.PushAsync(new VendasPage());
