@@ -238,6 +238,7 @@ public partial class LoginPage : ContentPage
                 Preferences.Set("CNPJ", cnpj);
                 Preferences.Set("TipoAcesso", "EXTERNO");
                 Preferences.Set("CodEmpresa", resultado[0].Codigo.ToString() ?? "");
+                Preferences.Set("CodVendedor", resultado[0].CodVendedor.ToString());
                 Preferences.Set("Cnpj_Empresa", CnpjEntry.Text);
 
                 await Navigation.PushAsync(new MenuPage());

@@ -247,7 +247,7 @@ public partial class VendasPage : ContentPage
 
     private async void OnNovaClicked(object sender, EventArgs e)
     {
-        await DisplayAlert("Nova Venda", "Abrir tela de nova venda.", "OK");
+        await Navigation.PushAsync(new NovaVendaPage());
     }
 
     private async void OnProdutosClicked(object sender, EventArgs e)
