@@ -81,7 +81,7 @@ public class Colecao : ICollectionFixture<Ambiente>;
 /// <summary>stubs/Host's phone, driven by the commands a person types there.</summary>
 public class Aparelho(string? arquivo)
 {
-    public Terminal Terminal { get; } = new(TextWriter.Null, arquivo);
+    public Terminal Terminal { get; } = new(TextWriter.Null, arquivo) { EsperaPorResposta = TimeSpan.FromSeconds(10) };
 
     /// <summary>
     /// Runs the commands in turn; a line "> x" after a command is the answer typed to a dialog it

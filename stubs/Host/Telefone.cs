@@ -16,7 +16,7 @@ namespace ComercialAPP.Host;
 public interface IUsuario
 {
     bool Alerta(string titulo, string mensagem, string? aceitar, string cancelar);
-    string? Escolha(string titulo, string? cancelar, string? destruir, string[] botoes);
+    string? Escolha(string titulo, string? cancelar, string[] botoes);
     string? Pergunta(string titulo, string mensagem, string? inicial);
 }
 
@@ -52,7 +52,7 @@ public class Telefone
         dialogos.AddKeyedSingleton<Func<Page, AlertArguments, Task<bool>>>("Microsoft.Maui.Controls.DisplayAlert",
             (_, a) => Task.FromResult(_usuario.Alerta(a.Title, a.Message, a.Accept, a.Cancel)));
         dialogos.AddKeyedSingleton<Func<Page, ActionSheetArguments, Task<string?>>>("Microsoft.Maui.Controls.DisplayActionSheet",
-            (_, a) => Task.FromResult(_usuario.Escolha(a.Title, a.Cancel, a.Destruction, a.Buttons.ToArray())));
+            (_, a) => Task.FromResult(_usuario.Escolha(a.Title, a.Cancel, a.Buttons.ToArray())));
         dialogos.AddKeyedSingleton<Func<Page, PromptArguments, Task<string?>>>("Microsoft.Maui.Controls.DisplayPrompt",
             (_, a) => Task.FromResult(_usuario.Pergunta(a.Title, a.Message, a.InitialValue)));
         _contexto = new MauiContext(new Servicos(dialogos.BuildServiceProvider(), mauiApp.Services));

@@ -1,7 +1,6 @@
 // Part of the phone stand-in: the phone's screen and touch as text. It prints the page on screen and
 // takes a person's commands (type into an entry, tap a button, pick an item, go back, hand the camera
 // a code) and answers to the app's dialogs.
-using System.Collections;
 using System.Collections.Concurrent;
 using System.Text;
 using ZXing.Net.Maui.Controls;
@@ -36,6 +35,9 @@ public class Terminal : IUsuario
 
     /// <summary>Lines the person types: commands, and the answers to dialogs.</summary>
     public BlockingCollection<string> Entrada { get; } = new();
+
+    /// <summary>How long a dialog waits for its answer before it is taken as cancelled.</summary>
+    public TimeSpan EsperaPorResposta { get; set; } = Timeout.InfiniteTimeSpan;
 
     /// <summary>Reads commands from the console until "sair" or its end.</summary>
     public void Rodar()
@@ -103,7 +105,7 @@ public class Terminal : IUsuario
                 case "camera":
                     Descendentes(Telefone.PaginaAtual).OfType<CameraBarcodeReaderView>().First().Ler(partes[1]);
                     break;
-                case "mostrar":
+                case "mostrar" or null:
                     break;
                 default:
                     Escrever(Ajuda);
@@ -206,7 +208,7 @@ public class Terminal : IUsuario
 
     string? Ler()
     {
-        var linha = Entrada.TryTake(out var l, TimeSpan.FromSeconds(30)) ? l : null;
+        var linha = Entrada.TryTake(out var l, EsperaPorResposta) ? l : null;
         Escrever("? " + linha);
         return linha;
     }
@@ -223,7 +225,7 @@ public class Terminal : IUsuario
         return Ler()?.Trim() == "1";
     }
 
-    public string? Escolha(string titulo, string? cancelar, string? destruir, string[] botoes)
+    public string? Escolha(string titulo, string? cancelar, string[] botoes)
     {
         Escrever($"*** {titulo}");
         for (int i = 0; i < botoes.Length; i++)

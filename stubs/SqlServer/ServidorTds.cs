@@ -95,6 +95,10 @@ public class ServidorTds
             catch (Exception ex) when (ex is IOException or SocketException or EndOfStreamException or AuthenticationException)
             {
             }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine("Conexão encerrada: " + ex);
+            }
         }
 
         // ---------------------------------------------------------------- pre-login and login
