@@ -30,7 +30,7 @@ public class PreEntradaTests(Ambiente ambiente)
     }
 
     [Fact]
-    public void BuscaVaziaOuQuantidadeQueNaoENumeroNaoGravam()
+    public void BuscaSemResultadoOuQuantidadeQueNaoENumeroNaoGravam()
     {
         ambiente.Limpar();
         ambiente.Sql("Loja", "INSERT INTO Produto VALUES (1001, 'ARROZ TIPO 1', 'N')");
@@ -38,6 +38,8 @@ public class PreEntradaTests(Ambiente ambiente)
         aparelho.Fazer("tocar Pré-Entrada de Mercadoria");
 
         Assert.Contains("*** Atenção: Informe o EAN, código ou descrição do produto.", aparelho.Fazer("tocar Buscar"));
+        Assert.Contains("*** Produto não encontrado", aparelho.Fazer("digitar 1 1009", "tocar Buscar"));
+        Assert.Contains("*** Erro: Não foi possível buscar o produto.", aparelho.Fazer("digitar 1 7890000000000", "tocar Buscar"));
         Assert.Contains("*** Erro: Quantidade inválida.", aparelho.Fazer("digitar 1 arroz", "tocar Buscar", "tocar Adicionar", "> duas"));
         Assert.Equal(0L, ambiente.Sql("Loja", "SELECT COUNT(*) FROM PreEntradaMercadoriaD"));
     }

@@ -32,11 +32,18 @@ public partial class PreEntradaPage : ContentPage
             return;
         }
 
-        var produtos = await _service.GetProdutoEntrada(termo);
-        ProdutosCollection.ItemsSource = produtos;
+        try
+        {
+            var produtos = await _service.GetProdutoEntrada(termo);
+            ProdutosCollection.ItemsSource = produtos;
 
-        if (produtos.Count == 0)
-            await DisplayAlert("Produto não encontrado", "O produto informado não foi localizado.", "OK");
+            if (produtos.Count == 0)
+                await DisplayAlert("Produto não encontrado", "O produto informado não foi localizado.", "OK");
+        }
+        catch (Exception ex)
+        {
+            await DisplayAlert("Erro", $"Não foi possível buscar o produto.\n{ex.Message}", "OK");
+        }
     }
 
     private async void OnAdicionarClicked(object sender, EventArgs e)
