@@ -82,7 +82,7 @@ public class ServidorTds
                         var saida = new Saida();
                         switch (tipo)
                         {
-                            case 0x01: Executar(saida, Encoding.Unicode.GetString(dados, PularCabecalhos(dados), dados.Length - PularCabecalhos(dados)), new(), false); break;
+                            case 0x01: Executar(saida, Encoding.Unicode.GetString(dados.AsSpan(PularCabecalhos(dados))), new(), false); break;
                             case 0x03: Rpc(saida, dados); break;
                             case 0x0E: Transacao(saida, dados); break;
                             case 0x06: saida.Done(0xFD, 0x20, 0); break;
@@ -144,7 +144,7 @@ public class ServidorTds
                     { Database = servidor.NomeNoPostgres(banco) }.ConnectionString);
                 _pg.Open();
             }
-            catch (Exception ex) when (ex is NpgsqlException)
+            catch (NpgsqlException ex)
             {
                 saida.Erro(4060, $"Cannot open database \"{banco}\" requested by the login. {ex.Message}");
                 saida.Done(0xFD, 0x02, 0);
@@ -152,9 +152,9 @@ public class ServidorTds
                 return false;
             }
 
-            saida.EnvChange(1, Texto(banco), Texto("master"));
+            saida.EnvChange(1, Saida.Texto(banco), Saida.Texto("master"));
             saida.EnvChange(7, [(byte)Collation.Length, .. Collation], [0]);
-            saida.EnvChange(4, Texto(tamanhoPedido.ToString()), Texto(_tamanhoPacote.ToString()));
+            saida.EnvChange(4, Saida.Texto(tamanhoPedido.ToString()), Saida.Texto(_tamanhoPacote.ToString()));
             var ack = new Saida();
             ack.Escrever(new byte[] { 1, 0x74, 0, 0, 0x04 });
             ack.BVarChar("Microsoft SQL Server");
@@ -165,8 +165,6 @@ public class ServidorTds
             _tamanhoPacote = tamanhoPedido;
             return true;
         }
-
-        static byte[] Texto(string s) => [(byte)s.Length, .. Encoding.Unicode.GetBytes(s)];
 
         // ---------------------------------------------------------------- requests
 
@@ -486,7 +484,10 @@ public class ServidorTds
     {
         public void Escrever(byte[] bytes) => Write(bytes);
 
-        public void BVarChar(string s) => Escrever([(byte)s.Length, .. Encoding.Unicode.GetBytes(s)]);
+        /// <summary>B_VARCHAR: the length in characters, then the UTF-16 text.</summary>
+        public static byte[] Texto(string s) => [(byte)s.Length, .. Encoding.Unicode.GetBytes(s)];
+
+        public void BVarChar(string s) => Escrever(Texto(s));
 
         public void Token(byte token, Saida corpo)
         {
