@@ -125,7 +125,7 @@ public class InternoTests(Ambiente ambiente)
     }
 
     [Fact]
-    public void ProdutoForaDoInventarioOuInventarioFinalizadoNaoGravam()
+    public void ProdutoForaDaListaSoGravaNoInventarioTotalENadaGravaNoFinalizado()
     {
         Inventarios();
         var aparelho = ambiente.EntrarInterno();
@@ -134,6 +134,12 @@ public class InternoTests(Ambiente ambiente)
         var tela = aparelho.Fazer("digitar 1 1002", "tocar Buscar");
         Assert.Contains("*** Produto não permitido: Este produto não faz parte do inventário selecionado.", tela);
 
+        ambiente.Sql("Loja", "UPDATE InventarioD SET Contagem1 = NULL WHERE CodInventarioC = 2");
+        tela = aparelho.Fazer("voltar", "tocar 2", "digitar 1 1001", "tocar Buscar", "> 4");
+        Assert.EndsWith("-- 1 --\n   1001\n   ARROZ TIPO 1\n   Contagem: 4,00", tela.TrimEnd());
+        Assert.Equal(4m, ambiente.Sql("Loja", "SELECT Contagem1 FROM InventarioD WHERE CodInventarioC = 2 AND CodProduto = 1001"));
+
+        aparelho.Fazer("voltar", "tocar 1");
         ambiente.Sql("Loja", "UPDATE InventarioC SET Status = 'F' WHERE Codigo = 1");
         tela = aparelho.Fazer("digitar 1 1001", "tocar Buscar", "> 3");
         Assert.Contains("*** Inventário Finalizado: Este inventário foi finalizado e não pode mais ser alterado.", tela);

@@ -35,8 +35,6 @@ public partial class ContagemInventarioPage : ContentPage
         else
         {
             await CarregarProdutosInventarioAsync();
-            // For TOTAL the list is shown only when at least one product has been counted.
-            ProdutosInventarioListView.IsVisible = !_tipoInventario.Equals("TOTAL", StringComparison.OrdinalIgnoreCase) || _produtosInventario.Any();
         }
     }
 
@@ -54,6 +52,8 @@ public partial class ContagemInventarioPage : ContentPage
         }
 
         ProdutosInventarioListView.ItemsSource = _produtosInventario;
+        // For TOTAL the list is shown only when at least one product has been counted.
+        ProdutosInventarioListView.IsVisible = !_tipoInventario.Equals("TOTAL", StringComparison.OrdinalIgnoreCase) || _produtosInventario.Any();
     }
 
     private async void OnBuscarProdutoClicked(object sender, EventArgs e)
@@ -75,10 +75,10 @@ public partial class ContagemInventarioPage : ContentPage
         }
 
         // The typed text or the internal code of the first match must be in the loaded list, so a
-        // barcode is accepted when it maps to an inventory product.
+        // barcode is accepted when it maps to an inventory product; every product belongs to a TOTAL inventory.
         var valida = _produtosInventario.FirstOrDefault(p => p.CodigoProduto == codigo || p.CodigoProduto == resultado.First().CodigoInterno);
 
-        if (valida == null)
+        if (valida == null && !_tipoInventario.Equals("TOTAL", StringComparison.OrdinalIgnoreCase))
         {
             await DisplayAlert("Produto não permitido", "Este produto não faz parte do inventário selecionado.", "OK");
             return;

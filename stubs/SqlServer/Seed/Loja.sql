@@ -26,4 +26,5 @@ INSERT INTO InventarioC (CodEmp, Status, Tipo, UsuarioUltimaGravacao, DataHoraIn
     (1, 'I', 'TOTAL', 'ADMIN', GETDATE(), NULL);
 
 INSERT INTO InventarioD (CodInventarioC, CodProduto, Contagem1) VALUES
-    (1, 1001, NULL), (1, 1002, 5), (1, 1004, NULL);
+    (1, 1001, NULL), (1, 1002, 5), (1, 1004, NULL),
+    (2, 1001, NULL), (2, 1002, NULL), (2, 1003, NULL), (2, 1004, NULL);
