@@ -26,16 +26,7 @@ public partial class ContagemInventarioPage : ContentPage
     protected override async void OnAppearing()
     {
         base.OnAppearing();
-
-        if (!_tipoInventario.Equals("TOTAL", StringComparison.OrdinalIgnoreCase))
-        {
-            await CarregarProdutosInventarioAsync();
-            ProdutosInventarioListView.IsVisible = true;
-        }
-        else
-        {
-            await CarregarProdutosInventarioAsync();
-        }
+        await CarregarProdutosInventarioAsync();
     }
 
     private async Task CarregarProdutosInventarioAsync()
