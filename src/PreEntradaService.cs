@@ -29,6 +29,10 @@ internal class PreEntradaService
 
                 if (listaExatoEAN.Any()) return listaExatoEAN;
 
+                // A digit-only term too large for int, such as a long unregistered barcode, is no
+                // product code: the empty EAN result is returned without querying.
+                if (!int.TryParse(termoBusca, out _)) return listaExatoEAN;
+
                 // Segunda tentativa: Código exato
                 var listaExatoCodigo = await Buscar(connection,
                     "SELECT prd.Codigo, prd.Descricao, ea.EAN FROM Produto prd " +
@@ -137,7 +141,7 @@ internal class PreEntradaService
                         CodigoInterno = reader["CodProduto"].ToString(),
                         Descricao = reader["Descricao"].ToString(),
                         CodigoBarras = reader["EAN"]?.ToString(),
-                        Quantidade = Convert.ToInt32(reader["Quantidade"]),
+                        Quantidade = Convert.ToDecimal(reader["Quantidade"]),
                     });
                 }
             }

@@ -95,6 +95,16 @@ public class ExternoTests(Ambiente ambiente)
         Assert.Contains("Faturamento\nR$ 70,00", tela);
         Assert.Contains("🛒 Vendas\n3\n📈 Ticket Médio\nR$ 23,33", tela);
         Assert.Contains("💵 Dinheiro\nR$ 6,00\n💳 Cartão\nR$ 20,00\n📱 PIX\nR$ 40,00\n🏬 Crediário\nR$ 4,00", tela);
+
+        // BancoVendas out of reach (a server that drops each connection): an alert, and the app
+        // goes on with the figures shown.
+        var queda = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        queda.Start();
+        _ = Task.Run(async () => { while (true) (await queda.AcceptTcpClientAsync()).Close(); });
+        aparelho.Terminal.Telefone.Preferencias.Set("servidor_comercial", $"127.0.0.1,{((System.Net.IPEndPoint)queda.LocalEndpoint).Port}");
+        tela = aparelho.Fazer("tocar Hoje");
+        Assert.Contains("*** Erro: Não foi possível carregar as estatísticas.", tela);
+        Assert.Contains("Faturamento\nR$ 70,00", aparelho.Fazer("mostrar"));
     }
 
     [Fact]

@@ -12,6 +12,6 @@ namespace ComercialAPP.Models
         public string DescricaoCompleta { get; set; }
         public decimal PrecoVenda { get; set; }
         public decimal Estoque { get; set; }
-        public int Quantidade { get; set; }
+        public decimal Quantidade { get; set; }
     }
 }

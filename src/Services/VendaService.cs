@@ -277,7 +277,14 @@ public class VendaService
         }
         catch
         {
-            transaction.Rollback();
+            // A broken connection has already ended the transaction, and Rollback then throws.
+            try
+            {
+                transaction.Rollback();
+            }
+            catch
+            {
+            }
             return false;
         }
     }
@@ -335,9 +342,9 @@ public class VendaService
             int parcelas = formaPagamento.Parcelas <= 0 ? 1 : formaPagamento.Parcelas;
             int diasBase = formaPagamento.Dias <= 0 ? 30 : formaPagamento.Dias;
 
-            // Division is not rounded. For example, 100 / 3 gives 33.333… per instalment, and the
-            // rows may not add back to exactly 100 after the column's scale is applied.
-            decimal valorParcela = totalVenda / parcelas;
+            // Instalments are rounded to cents and the last takes the remainder, so the rows add
+            // back to the total. For example, 100 / 3 gives 33.33, 33.33 and 33.34.
+            decimal valorParcela = Math.Round(totalVenda / parcelas, 2);
 
             for (int i = 1; i <= parcelas; i++)
             {
@@ -368,7 +375,8 @@ public class VendaService
                     "Venda AFV, Cod Forma Pagamento AFV " + formaPagamento.CodFormaPagamento;
                 cmd.Parameters.Add("@CNPJ", SqlDbType.VarChar).Value = cnpj;
                 cmd.Parameters.Add("@Usuario", SqlDbType.VarChar).Value = usuario;
-                cmd.Parameters.Add("@Valor", SqlDbType.Decimal).Value = valorParcela;
+                cmd.Parameters.Add("@Valor", SqlDbType.Decimal).Value =
+                    i == parcelas ? totalVenda - valorParcela * (parcelas - 1) : valorParcela;
 
                 await cmd.ExecuteNonQueryAsync();
             }

@@ -7,7 +7,7 @@ namespace ComercialAPP.Utils
             string ipservidor = Preferences.Get("ip_servidor", "127.0.0.1");
             string banco = Preferences.Get("banco_dados", "master");
 
-            return $"Server={ipservidor};Database={banco};User Id=sa;Password=YOUR_DB_PASSWORD;Encrypt=False;TrustServerCertificate=True;";
+            return $"Server={ipservidor};Database={banco};User Id=sa;Password=YOUR_DB_PASSWORD;Encrypt=True;TrustServerCertificate=True;";
         }
 
         public static string GetConnectionStringComercial()

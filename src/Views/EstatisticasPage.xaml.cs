@@ -24,6 +24,7 @@ public partial class EstatisticasPage : ContentPage
 
     private async void CarregarEstatisticas()
     {
+        string modo = _modo;
         DateTime inicial;
         DateTime final;
 
@@ -54,6 +55,16 @@ public partial class EstatisticasPage : ContentPage
             final
         );
 
+        // A reply for a tab that is no longer selected is dropped.
+        if (modo != _modo)
+            return;
+
+        if (resultado == null)
+        {
+            await DisplayAlert("Erro", "Não foi possível carregar as estatísticas.", "OK");
+            return;
+        }
+
         // "C" formats with the device's current culture, so the symbol and separators follow the
         // phone's settings.
         LblFaturamento.Text = resultado.Faturamento.ToString("C");
@@ -76,8 +87,6 @@ public partial class EstatisticasPage : ContentPage
             _modo = "TRIMESTRE";
 
         AtualizarTabs();
-        // async void: a second tab click can start another load, and whichever response arrives
-        // last fills the labels even if it belongs to an earlier tab.
         CarregarEstatisticas();
     }
 
