@@ -205,7 +205,7 @@ public class VendaService
             // The sale total is the sum of unit price times quantity. For example, 2 × 10.50 + 1 ×
             // 4.00 gives 25.00. The same total drives the receivables.
             decimal totalVenda = produtos.Sum(
-                p => p.PrecoUnitario * (decimal)p.Quantidade);
+                p => p.PrecoUnitario * p.Quantidade);
 
             cmd.CommandText = @"
                     INSERT INTO VendaCAFV
@@ -232,7 +232,7 @@ public class VendaService
 
             foreach (var item in produtos)
             {
-                decimal totalItem = item.PrecoUnitario * (decimal)item.Quantidade;
+                decimal totalItem = item.PrecoUnitario * item.Quantidade;
 
                 cmd.CommandText = @"
                         INSERT INTO VendaDAFV
